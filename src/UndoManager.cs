@@ -281,8 +281,13 @@ namespace RuntimeUndo {
 			// Any new top-level edit discards redo history, but it is set aside until commit
 			// decides whether the group held anything.
 			if(State == UndoState.Doing && !stack.IsWorking) {
+				bool oldRedo = CanRedo;
 				m_RedoStackCache = m_RedoStack;
 				m_RedoStack = new UndoStack(m_RedoStack.Capacity);
+				m_RedoStack.OnCanUndoChanged += OnCanRedoStackChanged;
+				if(oldRedo) {
+					OnCanRedoStackChanged(false);
+				}
 			}
 
 			stack.BeginGroup(new UndoGroup(inName));
@@ -299,6 +304,9 @@ namespace RuntimeUndo {
 				// An empty group recorded no change, so the old redo history is put back.
 				if(!result) {
 					m_RedoStack = m_RedoStackCache;
+					if(CanRedo) {
+						OnCanRedoStackChanged(true);
+					}
 				}
 				m_RedoStackCache = null;
 			}

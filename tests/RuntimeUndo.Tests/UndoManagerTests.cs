@@ -166,6 +166,22 @@ namespace RuntimeUndo.Tests {
 		}
 
 		[Fact]
+		public void CanRedoChangedFollowsDroppedRestoredAndClearedRedoHistory() {
+			List<bool> log = new List<bool>();
+			m_Manager.OnCanRedoChanged += inCan => log.Add(inCan);
+			Set("a", 1);
+			m_Manager.Undo();
+			m_Manager.BeginGroup("empty");
+			m_Manager.CommitGroup();
+			Set("b", 2);
+			m_Manager.Undo();
+			m_Manager.Clear();
+			Set("c", 3);
+
+			Assert.Equal(new[] { true, false, true, false, true, false }, log);
+		}
+
+		[Fact]
 		public void QueriesFollowOpenGroupsAndTheWorkingStack() {
 			bool workingDuringUndo = false;
 			Assert.Equal(UndoState.Doing, m_Manager.State);
