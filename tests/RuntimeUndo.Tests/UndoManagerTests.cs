@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Collections.Generic;
 using Xunit;
 
 namespace RuntimeUndo.Tests {
@@ -34,7 +33,8 @@ namespace RuntimeUndo.Tests {
 		/// Steps an enumerator and the enumerators it yields, one step a frame.
 		/// </summary>
 		private static void Run(IEnumerator inRoutine) {
-			Stack<IEnumerator> routines = new Stack<IEnumerator>();
+			System.Collections.Generic.Stack<IEnumerator> routines
+				= new System.Collections.Generic.Stack<IEnumerator>();
 			routines.Push(inRoutine);
 			while(routines.Count > 0) {
 				if(!routines.Peek().MoveNext()) {
@@ -60,7 +60,8 @@ namespace RuntimeUndo.Tests {
 
 		[Fact]
 		public void UndoRevertsNewestGroupNewestActionFirstAndRecordsRedo() {
-			List<string> calls = new List<string>();
+			System.Collections.Generic.List<string> calls
+				= new System.Collections.Generic.List<string>();
 			Set("first", 1);
 			m_Manager.BeginGroup("pair");
 			m_Manager.RegisterUndo("a", () => calls.Add("a"));
@@ -148,7 +149,8 @@ namespace RuntimeUndo.Tests {
 
 		[Fact]
 		public void NotificationsReportStatesAbilitiesAndEachItem() {
-			List<string> log = new List<string>();
+			System.Collections.Generic.List<string> log
+				= new System.Collections.Generic.List<string>();
 			m_Manager.OnStateChanged += inState => log.Add("state " + inState);
 			m_Manager.OnCanUndoChanged += inCan => log.Add("undo " + inCan);
 			m_Manager.OnCanRedoChanged += inCan => log.Add("redo " + inCan);
@@ -167,7 +169,8 @@ namespace RuntimeUndo.Tests {
 
 		[Fact]
 		public void CanRedoChangedFollowsDroppedRestoredAndClearedRedoHistory() {
-			List<bool> log = new List<bool>();
+			System.Collections.Generic.List<bool> log
+				= new System.Collections.Generic.List<bool>();
 			m_Manager.OnCanRedoChanged += inCan => log.Add(inCan);
 			Set("a", 1);
 			m_Manager.Undo();
