@@ -61,11 +61,6 @@ namespace RuntimeUndo {
 		public void BeginGroup(UndoGroup inGroup) {
 			bool oldCanUndo = CanUndo;
 			if(m_WorkingGroups.Count == 0) {
-				// When full, the oldest group is evicted before adding, so Count never exceeds
-				// Capacity.
-				if(m_Capacity > 0 && m_Stack.Count + 1 > m_Capacity) {
-					m_Stack.RemoveAt(0);
-				}
 				// The top-level group is listed immediately, while still open, which is why
 				// CanUndo also checks the open groups.
 				m_Stack.Add(inGroup);
@@ -98,6 +93,10 @@ namespace RuntimeUndo {
 				result = false;
 				// The outermost group was the last one added, so it is the final entry.
 				m_Stack.RemoveAt(m_Stack.Count - 1);
+			} else if(m_WorkingGroups.Count == 0 && m_Capacity > 0 && m_Stack.Count > m_Capacity) {
+				// When full, the oldest group is evicted once the new one holds a change, so an empty
+				// group loses nothing.
+				m_Stack.RemoveAt(0);
 			}
 
 			if(oldCanUndo != CanUndo && OnCanUndoChanged != null) {

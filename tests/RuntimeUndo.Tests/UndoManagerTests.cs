@@ -145,6 +145,11 @@ namespace RuntimeUndo.Tests {
 			m_Manager.Redo();
 			Assert.Equal(2, m_Value);
 			Assert.False(m_Manager.CanRedo);
+
+			// An empty group records nothing, so a full history keeps its oldest group.
+			m_Manager.BeginGroup("empty");
+			m_Manager.CommitGroup();
+			Assert.Equal("b", m_Manager.GetUndoName());
 		}
 
 		[Fact]
