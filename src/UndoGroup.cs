@@ -19,8 +19,8 @@ namespace RuntimeUndo {
 			Name = inName;
 		}
 
-		public void Push(IUndoItem inGroup) {
-			m_Stack.Push(inGroup);
+		public void Push(IUndoItem inItem) {
+			m_Stack.Push(inItem);
 		}
 
 		public void Pop() {

@@ -43,9 +43,9 @@ namespace RuntimeUndo {
 		/// <summary>
 		/// Delegate called when an action is undone or redone.
 		/// </summary>
-		/// <param name="inAction">The state the action is undone or redone in.</param>
+		/// <param name="inState">The state the action is undone or redone in.</param>
 		/// <param name="inName">The name of the action undone or redone.</param>
-		public delegate void UndoDelegate(UndoState inAction, string inName);
+		public delegate void UndoDelegate(UndoState inState, string inName);
 
 		/// <summary>
 		/// Undo groups go on m_UndoStack; reverting them records inverse groups on m_RedoStack, and
